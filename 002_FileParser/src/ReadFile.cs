@@ -1,0 +1,323 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows;
+
+namespace FileParser
+{
+    public class ReadFile : UpdateClass
+    {
+        public byte[] Bytes;
+        public static int Uexp;
+        public static int VType;
+        public static int FunErrCount;
+        public static int CatErrCount;
+        public static int ArrayErrCount;
+        public static int StructErrCount;
+        public static int g;
+        public static List<HeaderItem> HeadArray { get; set; }
+        public static List<LinkedItem> LinkArray { get; set; }
+        public static List<CategoryItem> CatArray { get; set; }
+        public static List<IntItem> IntArray { get; set; }
+        public static List<StringItem> StringArray { get; set; }
+        public List<ContentItem> ContentArray { get; set; }
+        public int GapSize;
+        public static int HeaderSize;
+
+        public ReadFile(string fileName) : this(File.ReadAllBytes(fileName), fileName) { }
+
+        public ReadFile(byte[] bytes, string fileName)
+        {
+            Uexp = 0;
+            FunErrCount = 0;
+            CatErrCount = 0;
+            Bytes = bytes;
+            if (BitConverter.ToInt32(Bytes, 0) != -1641380927)
+            {
+                Bytes = null;
+                return;
+            }
+            if (Bytes[8] != 0)
+            {
+                g = Bytes[20] * 20;
+            }
+            BitConverter.ToInt32(Bytes, 24 + g);
+            int export_count = BitConverter.ToInt32(Bytes, 41 + g);
+            HeaderSize = BitConverter.ToInt32(Bytes, 45 + g);
+            int categories_count = BitConverter.ToInt32(Bytes, 57 + g);
+            int links_count = BitConverter.ToInt32(Bytes, 65 + g);
+            int float_count = BitConverter.ToInt32(Bytes, 73 + g);
+            int string_count = BitConverter.ToInt32(Bytes, 77 + g);
+            if (HeaderSize == 185 || g > 0)
+            {
+                VType = 1;
+            }
+            if (HeaderSize == 193 || HeaderSize == 197)
+            {
+                GapSize = BitConverter.ToInt32(Bytes, 165) - float_count;
+                VType = 2;
+            }
+            if (File.Exists(Path.ChangeExtension(fileName, ".uexp")))
+            {
+                Uexp = Bytes.Length;
+                Bytes = Bytes.Concat(File.ReadAllBytes(Path.ChangeExtension(fileName, ".uexp"))).ToArray();
+            }
+            using (MemoryStream file = new MemoryStream(Bytes))
+            {
+                using (BinaryReader reader = new BinaryReader(file))
+                {
+                    reader.BaseStream.Position = HeaderSize;
+                    HeadArray = new List<HeaderItem>();
+                    for (int i = 0; i < export_count; i++)
+                    {
+                        HeadArray.Add(new HeaderItem(reader.ReadLengthPrefixedString(), reader.ReadUInt32()));
+                    }
+                    LinkArray = new List<LinkedItem>();
+                    for (int i = 0; i < links_count; i++)
+                    {
+                        LinkArray.Add(new LinkedItem(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                            reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32()));
+                    }
+                    CatArray = new List<CategoryItem>();
+                    if (HeaderSize == 185 || g > 0)
+                    {
+                        for (int i = 0; i < categories_count; i++)
+                        {
+                            CatArray.Add(new CategoryItem(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                                reader.ReadInt16(), reader.ReadInt16(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                                reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32()));
+                        }
+                    }
+                    else
+                    {
+                        for (int i = 0; i < categories_count; i++)
+                        {
+                            CatArray.Add(new CategoryItem(reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                                reader.ReadInt16(), reader.ReadInt16(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                                reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(),
+                                reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32()));
+                        }
+                    }
+                    if (VType == 2)
+                    {
+                        for (int i = 0; i < GapSize; i++)
+                        {
+                            if (reader.ReadByte() != 0)
+                            {
+                                MessageBox.Show("This file has content that Alex Example would like to see. Please inform him");
+                            }
+                        }
+                    }
+                    IntArray = new List<IntItem>();
+                    if (VType == 2)
+                    {
+                        reader.ReadInt32();
+                    }
+                    for (int i = 0; i < categories_count; i++)
+                    {
+                        if (VType == 1)
+                        {
+                            int length = reader.ReadInt32();
+                            for (int j = 0; j < length; j++)
+                            {
+                                IntArray.Add(new IntItem(i + 1, reader.ReadInt32()));
+                            }
+                        }
+                        else
+                        {
+                            int length = CatArray[i].W + CatArray[i].X + CatArray[i].Y + CatArray[i].Z;
+                            for (int j = 0; j < length; j++)
+                            {
+                                IntArray.Add(new IntItem(i + 1, reader.ReadInt32()));
+                            }
+                        }
+                    }
+                    StringArray = new List<StringItem>();
+                    for (int i = 0; i < string_count; i++)
+                    {
+                        StringArray.Add(new StringItem(reader.ReadLengthPrefixedString()));
+                    }
+                }
+            }
+            ContentArray = new List<ContentItem>();
+            for (int i = 0; i < categories_count; i++)
+            {
+                bool inRange = CatArray[i].Start >= 0 && CatArray[i].Length >= 0 && CatArray[i].Start <= Bytes.Length - CatArray[i].Length;
+                byte[] newArray = new byte[inRange ? CatArray[i].Length : 0];
+                if (inRange)
+                {
+                    Buffer.BlockCopy(Bytes, CatArray[i].Start, newArray, 0, newArray.Length);
+                }
+                ContentArray.Add(new ContentItem(newArray, CatArray[i].Type, i));
+            }
+            if (Utils.feedback && FunErrCount > 0)
+            {
+                MessageBox.Show(string.Format("{0} functions failed to read to the end!", FunErrCount));
+            }
+            if (Utils.feedback && CatErrCount > 0)
+            {
+                MessageBox.Show(string.Format("{0} of {1} categories failed to load!", CatErrCount, categories_count));
+            }
+            if (Utils.feedback && StructErrCount > 0)
+            {
+                MessageBox.Show(string.Format("{0} Structures failed to read to the end!", StructErrCount));
+            }
+            if (Utils.feedback && ArrayErrCount > 0)
+            {
+                MessageBox.Show(string.Format("{0} Arrays failed to load!", ArrayErrCount));
+            }
+        }
+    }
+    public class HeaderItem
+    {
+        public string String { get; set; }
+        public uint Code { get; set; }
+        public HeaderItem(string a, uint b)
+        {
+            String = a;
+            Code = b;
+        }
+    }
+    public class LinkedItem
+    {
+        public int Base { get; set; }
+        public int Class { get; set; }
+        public int Link { get; set; }
+        public int Connection { get; set; }
+        public int Numeric { get; set; }
+        public int B { get; set; }
+        public int D { get; set; }
+        public LinkedItem(int a, int b, int c, int d, int e, int f, int g)
+        {
+            Base = a;
+            B = b;
+            Class = c;
+            D = d;
+            Link = e;
+            Connection = f;
+            Numeric = g;
+        }
+    }
+    public class IntItem
+    {
+        public int Category { get; set; }
+        public int Index { get; set; }
+        public IntItem(int a, int b)
+        {
+            Category = a;
+            Index = b;
+        }
+    }
+    public class StringItem
+    {
+        public string String { get; set; }
+        public StringItem(string a)
+        {
+            String = a;
+        }
+    }
+    public class ContentItem
+    {
+        public List<CoreItem> TheSubs { get; set; }
+        public byte[] Bytes { get; set; }
+        public int CatType { get; set; }
+        public string CatName { get; set; }
+        public ContentItem(byte[] bytes, int b, int i)
+        {
+            TheSubs = new List<CoreItem>();
+            Bytes = bytes;
+            CatType = b;
+            int link = ReadFile.CatArray[i].Neg1 * -1 - 1;
+            bool linked = ReadFile.CatArray[i].Neg1 < 0 && link >= 0 && link < ReadFile.LinkArray.Count
+                && ReadFile.LinkArray[link].Connection >= 0 && ReadFile.LinkArray[link].Connection < ReadFile.HeadArray.Count;
+            int AGGEN = linked ? ReadFile.LinkArray[link].Connection : ReadFile.HeadArray.FindIndex(x => x.String == "None");
+            CatName = linked ? ReadFile.HeadArray[ReadFile.LinkArray[link].Connection].String : "";
+            using (MemoryStream file = new MemoryStream(bytes))
+            {
+                using (BinaryReader reader = new BinaryReader(file))
+                {
+                    switch (b)
+                    {
+                        case 1:
+                            if (CatName == "Function")
+                            {
+                                try
+                                {
+                                    TheSubs.Add(new FunctionItem(0, reader, bytes.Length, AGGEN));
+                                }
+                                catch
+                                {
+                                    ReadFile.CatErrCount++;
+                                }
+                                break;
+                            }
+                            try
+                            {
+                                TheSubs.Add(new VariableItem(0, reader, bytes.Length, AGGEN));
+                            }
+                            catch
+                            {
+                                ReadFile.CatErrCount++;
+                            }
+                            break;
+                        case 9:
+                            try
+                            {
+                                TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                if (CatName.Contains("BlueprintGeneratedClass"))
+                                {
+                                    long prev_pos = reader.BaseStream.Position;
+                                    Bytes = reader.ReadBytes(bytes.Length - (int)prev_pos);
+                                    reader.BaseStream.Position = prev_pos;
+                                    TheSubs.Add(new BlueprintItem(0, reader, bytes.Length, AGGEN));
+                                }
+                            }
+                            catch
+                            {
+                                ReadFile.CatErrCount++;
+                            }
+                            break;
+                        case 11:
+                            try
+                            {
+                                TheSubs.Add(new TableItem(0, reader, bytes.Length, ReadFile.HeadArray.FindIndex(x => x.String == "DataTable")));
+                                if (TheSubs.Last().PropertyName == ReadFile.HeadArray.FindIndex(x => x.String == "None"))
+                                {
+                                    TheSubs.RemoveAt(TheSubs.Count - 1);
+                                    reader.BaseStream.Position = reader.BaseStream.Position - 4;
+                                    TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                    Bytes = reader.ReadBytes(bytes.Length - (int)reader.BaseStream.Position);
+                                }
+                            }
+                            catch
+                            {
+                                ReadFile.CatErrCount++;
+                            }
+                            break;
+                        default:
+                            try
+                            {
+                                TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                if (bytes.Length - reader.BaseStream.Position > 4)
+                                {
+                                    CoreItem WS = new CoreItem
+                                    {
+                                        Index = -1
+                                    };
+                                    TheSubs.Add(WS);
+                                }
+                                Bytes = reader.ReadBytes(bytes.Length - (int)reader.BaseStream.Position);
+                            }
+                            catch
+                            {
+                                ReadFile.CatErrCount++;
+                            }
+                            break;
+                    }
+                }
+            }
+        }
+    }
+}
