@@ -33,6 +33,10 @@ namespace FileParser
             Uexp = 0;
             FunErrCount = 0;
             CatErrCount = 0;
+            ArrayErrCount = 0;
+            StructErrCount = 0;
+            g = 0;
+            VType = 0;
             Bytes = bytes;
             if (BitConverter.ToInt32(Bytes, 0) != -1641380927)
             {
@@ -198,6 +202,94 @@ namespace FileParser
             Link = e;
             Connection = f;
             Numeric = g;
+        }
+    }
+    public class CategoryItem
+    {
+        public int Neg1 { get; set; }
+        public int Neg2 { get; set; }
+        public int Neg3 { get; set; }
+        public int Pos1 { get; set; }
+        public int Pos2 { get; set; }
+        public int Pos3 { get; set; }
+        public int Type { get; set; }
+        public int Unknown1 { get; set; }
+        public int Unknown2 { get; set; }
+        public int Unknown3 { get; set; }
+        public int Length { get; set; }
+        public int Start { get; set; }
+        public int K { get; set; }
+        public int L { get; set; }
+        public int M { get; set; }
+        public int N { get; set; }
+        public int O { get; set; }
+        public int P { get; set; }
+        public int Q { get; set; }
+        public int R { get; set; }
+        public int S { get; set; }
+        public int T { get; set; }
+        public int U { get; set; }
+        public int V { get; set; }
+        public int W { get; set; }
+        public int X { get; set; }
+        public int Y { get; set; }
+        public int Z { get; set; }
+        public int Negative { get; set; }
+        // The 72-byte entry of VType 1.
+        public CategoryItem(int neg1, int neg2, int pos1, int pos2, int unknown1, int type, int unknown2, int length, int start,
+            int q, int r, int s, int t, int u, int v, int w, int x, int negative, int unknown3)
+        {
+            Neg1 = neg1;
+            Neg2 = neg2;
+            Pos1 = pos1;
+            Pos2 = pos2;
+            Unknown1 = unknown1;
+            Type = type;
+            Unknown2 = unknown2;
+            Length = length;
+            Start = start;
+            Q = q;
+            R = r;
+            S = s;
+            T = t;
+            U = u;
+            V = v;
+            W = w;
+            X = x;
+            Negative = negative;
+            Unknown3 = unknown3;
+        }
+        // The 104-byte entry of the other layout.
+        public CategoryItem(int neg1, int neg2, int neg3, int pos1, int pos2, int pos3, int type, int unknown1, int length, int unknown2,
+            int start, int k, int l, int m, int n, int o, int p, int q, int r, int s, int t, int u, int v, int w, int x, int y, int z)
+        {
+            Neg1 = neg1;
+            Neg2 = neg2;
+            Neg3 = neg3;
+            Pos1 = pos1;
+            Pos2 = pos2;
+            Pos3 = pos3;
+            Type = type;
+            Unknown1 = unknown1;
+            Length = length;
+            Unknown2 = unknown2;
+            Start = start;
+            K = k;
+            L = l;
+            M = m;
+            N = n;
+            O = o;
+            P = p;
+            Q = q;
+            R = r;
+            S = s;
+            T = t;
+            U = u;
+            V = v;
+            W = w;
+            X = x;
+            Y = y;
+            Z = z;
         }
     }
     public class IntItem

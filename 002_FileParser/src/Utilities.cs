@@ -114,6 +114,29 @@ namespace FileParser
                 bytes[i / 2] = Convert.ToByte(hex.Substring(i, 2), 16);
             return bytes;
         }
+
+        // zlib's Adler-32 checksum of a block.
+        public static uint Adler32(byte[] data)
+        {
+            uint a = 1, b = 0;
+            foreach (byte value in data)
+            {
+                a = (a + value) % 65521;
+                b = (b + a) % 65521;
+            }
+            return (b << 16) | a;
+        }
+
+        // The number in a pasted cell, or the fallback where the cell holds none.
+        public static int ParseInt(string text, int fallback)
+        {
+            return int.TryParse(text?.Trim(), out int value) ? value : fallback;
+        }
+
+        public static uint ParseUInt(string text, uint fallback)
+        {
+            return uint.TryParse(text?.Trim(), out uint value) ? value : fallback;
+        }
     }
 
     public static class BinaryIOExtensions

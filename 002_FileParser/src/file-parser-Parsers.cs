@@ -15,12 +15,12 @@ namespace FileParser
             List<HeaderItem> headers = ReadFile.HeadArray;
             if ((long)Utils.LogSize >= reader.BaseStream.Position)
             {
-                _ = (long)Utils.HitSize;
+                _ = Utils.HitSize;
             }
 
             if ((long)Utils.LogSize >= reader.BaseStream.Position)
             {
-                _ = (long)Utils.HitSize;
+                _ = Utils.HitSize;
             }
 
             SubStruct = substruct;
@@ -252,7 +252,7 @@ namespace FileParser
                 {
                     if ((long)Utils.LogSize >= reader.BaseStream.Position)
                     {
-                        _ = (long)Utils.HitSize;
+                        _ = Utils.HitSize;
                     }
 
                     if (statCount > -1 && lastArrayName == 0)
@@ -279,7 +279,7 @@ namespace FileParser
                         var arrayType = reader.ReadInt32();
                         if (reader.BaseStream.Position <= Utils.LogSize)
                         {
-                            _ = (long)Utils.HitSize;
+                            _ = Utils.HitSize;
                         }
 
                         reader.ReadInt32();
