@@ -94,8 +94,7 @@ namespace FileParser
             {
                 var item = FileData.ContentArray[i];
                 List<Byte> temp = new List<byte>();
-                // An entry with no parsed subs stays an empty block, and its size is written as 0
-                // in the category table.
+                // An entry with no parsed subs is written back from its original bytes.
                 if (item.TheSubs.Count > 0)
                 {
                     switch (item.CatType)
@@ -116,9 +115,12 @@ namespace FileParser
                             break;
                         default:
                             temp.AddRange(Reverse.StructOutput(item.TheSubs[0], ReadFile.HeadArray));
+                            temp.AddRange(item.Bytes);
                             break;
                     }
                 }
+                else
+                    temp.AddRange(item.Bytes);
                 ContentArray.Add(temp);
             }
             #endregion
@@ -277,11 +279,13 @@ namespace FileParser
                         writer.Write(new byte[FileData.GapSize + 4]);
                     writer.Write(IntArray.ToArray());
                     writer.Write(StringArray.ToArray());
-                    // With Uexp 0 the content goes in the same file after 4 zero bytes and ends
-                    // with the fixed marker value.
+                    // With Uexp 0 the content goes in the same file and ends with the fixed marker
+                    // value. VType 1 puts 4 zero bytes before it; in VType 2 those are the 4 bytes
+                    // after the gap.
                     if (ReadFile.Uexp == 0)
                     {
-                        writer.Write(new byte[4]);
+                        if (ReadFile.VType == 1)
+                            writer.Write(new byte[4]);
                         for (int i = 0; i < ContentArray.Count; i++)
                         {
                             writer.Write(ContentArray[i].ToArray());
@@ -291,9 +295,9 @@ namespace FileParser
                 }
                 if (ReadFile.Uexp != 0)
                 {
-                    // The companion file replaces the last seven characters of filePath with
-                    // ".uexp". It holds only the content blocks and the marker.
-                    using (BinaryWriter writer = new BinaryWriter(File.Open(filePath.Remove(filePath.Length - 7) + ".uexp", FileMode.Create)))
+                    // The companion file is filePath with the extension ".uexp". It holds only the
+                    // content blocks and the marker.
+                    using (BinaryWriter writer = new BinaryWriter(File.Open(Path.ChangeExtension(filePath, ".uexp"), FileMode.Create)))
                     {
                         for (int i = 0; i < ContentArray.Count; i++)
                         {

@@ -52,7 +52,7 @@ namespace FileParser
 						}
 					}
 				}
-				else if (myint < 0 && myint > -ReadFile.LinkArray.Count + 1)
+				else if (myint < 0 && myint >= -ReadFile.LinkArray.Count)
 				{
 					TheStats.Add(new SaveObject() { Index = totalnum, PropertyName = ReadFile.LinkArray[myint * -1 - 1].Connection,
 						PropertyType = ReadFile.LinkArray[myint * -1 - 1].Connection, Value = "NEGATIVE" });
