@@ -159,7 +159,7 @@ namespace Asset_Editor
 
             //File update
             var newPath = new byte[FileName.Length + 5 + FileBytes.Length];
-            Array.Copy(Utils.LPS(FileName), 0, newPath, 0, FileName.Length + 5);
+            Array.Copy(Utils.StringToByte(FileName), 0, newPath, 0, FileName.Length + 5);
             Array.Copy(FileBytes, 0, newPath, FileName.Length + 5, FileBytes.Length);
             fileCore.AddRange(FileBytes);
             fileCore.AddRange(blockBytes);
@@ -770,7 +770,7 @@ namespace Asset_Editor
             }
             catch
             {
-                Debug.Bug("An error occured while posting this data");
+                Utils.Bug("An error occured while posting this data");
             }
             OnPropertyChanged("");
         }
@@ -963,6 +963,7 @@ namespace Asset_Editor
                     "" + saveList[i].Index,
                     ReadFile.HeadArray[saveList[i].PropertyName].String,
                     ReadFile.HeadArray[saveList[i].PropertyType].String,
+                    saveList[i].PropertyDesc,
                     saveList[i].Value,
                     saveList[i].Value2,
                     saveList[i].Value3,
@@ -1089,7 +1090,7 @@ namespace Asset_Editor
                 {
                     var statData = FileExport[fileLine].Split(new char[] {';'}).ToArray();
 
-                    Debug.Bug(statData[3]);
+                    Utils.Bug(statData[3]);
 
                     var newObject = new SaveObject
                     {

@@ -1,4 +1,7 @@
+using FileParser;
 using System;
+using System.Collections;
+using System.ComponentModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -44,7 +47,19 @@ namespace Asset_Editor
             }
             RowInsert.Text = null;
             RowCount = -1;
+            // The tables are plain lists: each is handed to its grid anew, so rows added since show.
+            foreach (var (grid, rows) in new (DataGrid, IEnumerable)[] { (HeadGrid, ReadFile.HeadArray), (LinkGrid, ReadFile.LinkArray),
+                (CatGrid, ReadFile.CatArray), (IntGrid, ReadFile.IntArray), (StringGrid, ReadFile.StringArray) })
+            {
+                grid.ItemsSource = null;
+                grid.ItemsSource = rows;
+            }
             Update_Info();
+        }
+
+        private void MainWindow_Closing(object sender, CancelEventArgs e)
+        {
+            (DataContext as CoreClass)?.MainWindowClose.Execute(e);
         }
 
         private void OnPreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
@@ -114,7 +129,7 @@ namespace Asset_Editor
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(e.Uri.ToString());
+            Process.Start(new ProcessStartInfo(e.Uri.ToString()) { UseShellExecute = true });
         }
 
         public Item PinnedInfo { get; set; }

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Asset_Editor
+{
+    public partial class App : Application
+    {
+    }
+}
