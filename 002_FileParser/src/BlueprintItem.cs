@@ -24,11 +24,11 @@ namespace FileParser
 			reader.BaseStream.Position = reader.BaseStream.Position - 4;
 			TheStats.Add(new SaveObject() { Index = 0, Value = Convert.ToString(reader.ReadInt32()) });
     
-			// This loop stops at a zero int. Each pass reads two ints, the first as the test and
-			// the second as the row value, so only every other int is stored.
+			// This loop stops at a zero int. Each non-zero int is stepped back over and stored as a
+			// row value.
 			while (reader.ReadInt32() != 0)
 			{
-
+				reader.BaseStream.Position = reader.BaseStream.Position - 4;
 				TheStats.Add(new SaveObject() { Index = 0, Value = Convert.ToString(reader.ReadInt32()) });
 			}
     

@@ -260,8 +260,7 @@ namespace FileParser
                 Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 117, 4);
             }
             else
-                MessageBox.Show("Incompatable header size");
-            // A null Header is passed on unchanged when the size was not recognised.
+                throw new InvalidDataException("Incompatable header size");
             if (save)
             {
                 // The folder is taken as everything before the last backslash, so filePath must
@@ -309,16 +308,19 @@ namespace FileParser
             }
             else
             {
-                // The in-memory form always uses the single-file layout. It writes no gap bytes,
-                // whatever Uexp or VType are.
+                // The in-memory form always uses the single-file layout, whatever Uexp is, with the
+                // gap and the 4 zero bytes where the saved file has them.
                 Bytes = new List<byte>();
                 Bytes.AddRange(Header);
                 Bytes.AddRange(FNameArray.ToArray());
                 Bytes.AddRange(LinkArray.ToArray());
                 Bytes.AddRange(CatArray.ToArray());
+                if (ReadFile.VType == 2)
+                    Bytes.AddRange(new byte[FileData.GapSize + 4]);
                 Bytes.AddRange(IntArray.ToArray());
                 Bytes.AddRange(StringArray.ToArray());
-                Bytes.AddRange(new byte[4]);
+                if (ReadFile.VType == 1)
+                    Bytes.AddRange(new byte[4]);
                 for (int i = 0; i < ContentArray.Count; i++)
                 {
                     Bytes.AddRange(ContentArray[i].ToArray());

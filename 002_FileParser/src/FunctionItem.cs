@@ -62,25 +62,25 @@ namespace FileParser
 			else
 			{
 				reader.ReadBytes(12);
-				TheStats.Add(new SaveObject() { Index = cou, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
+				TheStats.Add(new SaveObject() { Index = cou++, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
 					Value = Convert.ToString(reader.ReadInt32()) });
 				TheStats.Add(new SaveObject()
 				{
-					Index = cou,
+					Index = cou++,
 					PropertyName = ThisArrayName,
 					PropertyType = ThisArrayName,
 					Value = Convert.ToString(reader.ReadInt32())
 				});
 				TheStats.Add(new SaveObject()
 				{
-					Index = cou,
+					Index = cou++,
 					PropertyName = ThisArrayName,
 					PropertyType = ThisArrayName,
 					Value = Convert.ToString(reader.ReadInt32())
 				});
 				TheStats.Add(new SaveObject()
 				{
-					Index = cou,
+					Index = cou++,
 					PropertyName = ThisArrayName,
 					PropertyType = ThisArrayName,
 					Value = Convert.ToString(reader.ReadInt32())
@@ -89,23 +89,23 @@ namespace FileParser
 				thelen = reader.ReadInt32();
 				TheStats.Add(new SaveObject()
 				{
-					Index = cou,
+					Index = cou++,
 					PropertyName = ThisArrayName,
 					PropertyType = ThisArrayName,
 					Value = Convert.ToString(thelen)
 				});
-				TheStats.Add(new SaveObject() {Index = cou, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
+				TheStats.Add(new SaveObject() {Index = cou++, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
 					Value = Convert.ToString(reader.ReadInt16()) });
 				int thelen2;
 				thelen2 = reader.ReadInt16();
 				TheStats.Add(new SaveObject()
 				{
-					Index = cou,
+					Index = cou++,
 					PropertyName = ThisArrayName,
 					PropertyType = ThisArrayName,
 					Value = Convert.ToString(thelen2)
 				});
-				TheStats.Add(new SaveObject() {Index = cou, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
+				TheStats.Add(new SaveObject() {Index = cou++, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
 					Value = Convert.ToString(reader.ReadByte()) });
 				// The extra byte is only present when the second short is positive, so reading it
 				// unconditionally would shift every later opcode.
@@ -113,7 +113,7 @@ namespace FileParser
 				{
 					TheStats.Add(new SaveObject()
 					{
-						Index = cou,
+						Index = cou++,
 						PropertyName = ThisArrayName,
 						PropertyType = ThisArrayName,
 						Value = Convert.ToString(reader.ReadByte())

@@ -106,10 +106,12 @@ namespace FileParser
                     }
                     if (VType == 2)
                     {
+                        bool shown = false;
                         for (int i = 0; i < GapSize; i++)
                         {
-                            if (reader.ReadByte() != 0)
+                            if (reader.ReadByte() != 0 && !shown)
                             {
+                                shown = true;
                                 MessageBox.Show("This file has content that Alex Example would like to see. Please inform him");
                             }
                         }

@@ -148,7 +148,8 @@ namespace FileParser
                                 TheFinalBytes.Add(0);
                                 break;
                             case "ByteProperty":
-                                if (TheStats.Value == null)
+                                // A byte with no enum is one byte long; an enum value is a name of 8 bytes.
+                                if (HeaderList[TheStats.TheType].String == "None")
                                 {
                                     TheFinalBytes.AddRange(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 });
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
@@ -160,8 +161,7 @@ namespace FileParser
                                     TheFinalBytes.AddRange(new byte[] { 8, 0, 0, 0, 0, 0, 0, 0 });
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
                                     TheFinalBytes.AddRange(new byte[5]);
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.Value)));
-                                    TheFinalBytes.AddRange(new byte[4]);
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt64(TheStats.Value)));
                                 }
                                 break;
                             case "EnumProperty":
@@ -245,16 +245,10 @@ namespace FileParser
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.Value3)));
                                 break;
                             case "StrProperty":
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.Value.Length > 0 ? TheStats.Value.Length + 5 : 4));
+                                byte[] StrBytes = Utils.StringToByte(TheStats.Value);
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(StrBytes.Length));
                                 TheFinalBytes.AddRange(new byte[5]);
-                                if (TheStats.Value.Length > 0)
-                                {
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.Value.Length + 1));
-                                    TheFinalBytes.AddRange(Encoding.ASCII.GetBytes(TheStats.Value));
-                                    TheFinalBytes.Add(0);
-                                }
-                                else
-                                    TheFinalBytes.AddRange(new byte[4]);
+                                TheFinalBytes.AddRange(StrBytes);
                                 break;
                             case "StructProperty":
                                 List<Byte> SubStructBytes = StructOutput(TheSubs, HeaderList);
@@ -284,7 +278,7 @@ namespace FileParser
                                 }
                                 else
                                 {
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes((Utils.ContainsUnicodeCharacter(TheStats.Value) ? TheStats.Value.Length * 2 + 1 : TheStats.Value.Length) + (TheStats.Value2.Length > 0 ? TheStats.Value2.Length : -1) + TheStats.Value3.Length + 20));
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes((Utils.ContainsUnicodeCharacter(TheStats.Value) ? TheStats.Value.Length * 2 + 1 : TheStats.Value.Length > 0 ? TheStats.Value.Length : -1) + (TheStats.Value2.Length > 0 ? TheStats.Value2.Length : -1) + TheStats.Value3.Length + 20));
                                     TheFinalBytes.AddRange(new byte[5]);
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
                                     TheFinalBytes.Add(0);
@@ -298,11 +292,7 @@ namespace FileParser
                                         TheFinalBytes.Add(0);
                                     }
                                     else
-                                    {
-                                        TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.Value.Length + 1));
-                                        TheFinalBytes.AddRange(Encoding.ASCII.GetBytes(TheStats.Value));
-                                        TheFinalBytes.Add(0);
-                                    }
+                                        TheFinalBytes.AddRange(Utils.StringToByte(TheStats.Value));
                                 }
                                 break;
                             case "UInt32Property":
@@ -311,8 +301,8 @@ namespace FileParser
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToUInt32(TheStats.Value)));
                                 break;
                             case "UInt64Property":
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(8L));
-                                TheFinalBytes.AddRange(new byte[9]);
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(8));
+                                TheFinalBytes.AddRange(new byte[5]);
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToUInt64(TheStats.Value)));
                                 break;
                         }
@@ -384,6 +374,11 @@ namespace FileParser
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(theSubs.TheStats[i].Value)));
                                 break;
                             case "StrProperty":
+                                if (Utils.ContainsUnicodeCharacter(theSubs.TheStats[i].Value))
+                                {
+                                    TheFinalBytes.AddRange(Utils.StringToByte(theSubs.TheStats[i].Value));
+                                    break;
+                                }
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(theSubs.TheStats[i].Value.Length + 1));
                                 TheFinalBytes.AddRange(Encoding.ASCII.GetBytes(theSubs.TheStats[i].Value));
                                 TheFinalBytes.Add(0);

@@ -74,6 +74,7 @@ namespace FileParser
 						PropertyType = -3, Value2 = Convert.ToString(myint) });
 					
 				}
+				totalnum++;
 			}
 		}
 		#endregion

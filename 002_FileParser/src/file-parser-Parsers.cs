@@ -119,6 +119,7 @@ namespace FileParser
                             Value = reader.ReadInt32().ToString(),
                             Value2 = reader.ReadInt32().ToString(),
                         });
+                        index++;
                         continue;
                     case "ItemsBitArray":
                         TheStats.Add(new()
@@ -163,6 +164,7 @@ namespace FileParser
                             Value2 = reader.ReadSingle().ToString(),
                             Value3 = reader.ReadSingle().ToString() + " = " + reader.ReadSingle().ToString() + " = " + reader.ReadSingle().ToString() + " = " + reader.ReadSingle().ToString()
                         });
+                        index++;
                         continue;
                     case "Rotator":
                         TheStats.Add(new()
@@ -356,7 +358,7 @@ namespace FileParser
                                         Index = index,
                                         PropertyName = arrayStat,
                                         PropertyType = arrayType,
-                                        Value = Convert.ToInt32(BitConverter.ToInt64(bytes, 0)).ToString(),
+                                        Value = BitConverter.ToInt64(bytes, 0).ToString(),
                                         TheType = TheType,
                                     });
                                 }
@@ -487,7 +489,7 @@ namespace FileParser
                                         Index = index,
                                         PropertyName = arrayStat,
                                         PropertyType = arrayType,
-                                        Value = Encoding.Unicode.GetString(reader.ReadBytes(Available(reader, (arrayLength * -2) - 2)), 0, (arrayLength * -2) - 2),
+                                        Value = Encoding.Unicode.GetString(reader.ReadBytes(Available(reader, (arrayLength * -2) - 2))),
                                     });
                                     reader.ReadBytes(2);
                                 }
@@ -555,13 +557,13 @@ namespace FileParser
                                     var Value2 = reader.ReadLengthPrefixedString();
                                     var Value3 = reader.ReadLengthPrefixedString();
                                     arrayLength = reader.ReadInt32();
-                                    string Value;
+                                    string Value = "";
                                     if (arrayLength > 0)
                                     {
                                         Value = new string(reader.ReadChars(Available(reader, arrayLength - 1)));
                                         reader.ReadByte();
                                     }
-                                    else
+                                    else if (arrayLength < 0)
                                     {
                                         Value = Encoding.Unicode.GetString(reader.ReadBytes(Available(reader, (arrayLength * -2) - 2)));
                                         reader.ReadBytes(2);
@@ -594,7 +596,7 @@ namespace FileParser
                                 });
                                 break;
                             case "UInt64Property":
-                                reader.ReadBytes(17);
+                                reader.ReadBytes(9);
                                 TheStats.Add(new()
                                 {
                                     Index = index,
@@ -740,10 +742,10 @@ namespace FileParser
                                     if (j < 10)
                                     {
                                         row = start;
-                                        j = 0;
                                         --indexTRec;
                                         TheStats = new ObservableCollection<SaveObject>(TheStats.Take(TheStats.Count - (j + 3)));
                                         TheSubs = new List<CoreItem>(TheSubs.Take(TheSubs.Count - (j + 2)));
+                                        j = 0;
                                         reader.BaseStream.Position = position;
                                         break;
                                     }
