@@ -231,7 +231,7 @@ namespace Asset_Editor
                 {
                     var FileSize = new FileInfo(files[i]).Length;
                     Console.WriteLine("Starting File");
-                    using (var B = new BinaryReader(File.Open(files[i], FileMode.Open)))
+                    using (var B = new BinaryReader(File.Open(files[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         Console.WriteLine("File opened");
                         B.BaseStream.Position = FileSize-1;
@@ -961,8 +961,8 @@ namespace Asset_Editor
             {
                 FileExport.Add(String.Join(";",
                     "" + saveList[i].Index,
-                    ReadFile.HeadArray[saveList[i].PropertyName].String,
-                    ReadFile.HeadArray[saveList[i].PropertyType].String,
+                    saveList[i].PropertyName >= 0 ? ReadFile.HeadArray[saveList[i].PropertyName].String : "",
+                    saveList[i].PropertyType >= 0 ? ReadFile.HeadArray[saveList[i].PropertyType].String : "",
                     saveList[i].PropertyDesc,
                     saveList[i].Value,
                     saveList[i].Value2,

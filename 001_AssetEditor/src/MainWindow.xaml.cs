@@ -33,8 +33,8 @@ namespace Asset_Editor
         /// </summary>
         public bool ContentVis => SelectedSection is not null && SelectedSection.TheStat is not null;
         /// <summary>
-        /// Starts at -1 and rises once per loaded row, so after rows 0, 1 and 2 load it reads 2,
-        /// the highest row index.
+        /// Starts at -1 and follows the highest row index loaded, so after rows 0, 1 and 2 load it
+        /// reads 2, and rows that a scrolling grid loads again do not raise it.
         /// </summary>
         public int RowCount = -1;
         private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -99,7 +99,7 @@ namespace Asset_Editor
         private void DataGrid_LoadingRow(object sender, DataGridRowEventArgs e)
         {
             e.Row.Header = e.Row.GetIndex().ToString();
-            RowCount++;
+            RowCount = Math.Max(RowCount, e.Row.GetIndex());
         }
 
         private void DataGrid_LoadingOneRow(object sender, DataGridRowEventArgs e)
