@@ -140,8 +140,7 @@ namespace FileParser
                                 break;
                             case "ObjectProperty":
                                 {
-                                    int subn = reader.ReadInt32();
-                                    TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = subn.ToString() });
+                                    TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
                                     break;
                                 }
                             case "SoftObjectProperty":
@@ -204,8 +203,7 @@ namespace FileParser
                     break;
                 case "ObjectProperty":
                     {
-                        int subn = reader.ReadInt32();
-                        Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = subn.ToString() });
+                        Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
                         break;
                     }
                 case "SoftObjectProperty":

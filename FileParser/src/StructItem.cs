@@ -13,23 +13,13 @@ namespace FileParser
           : base(i, arrayname)
         {
             List<HeaderItem> headers = ReadFile.HeadArray;
-            if ((long)Utils.LogSize >= reader.BaseStream.Position)
-            {
-                _ = Utils.HitSize;
-            }
-
-            if ((long)Utils.LogSize >= reader.BaseStream.Position)
-            {
-                _ = Utils.HitSize;
-            }
-
             SubStruct = substruct;
             var arrayLength = 0;
             var index = 0;
             var endStruct = (int)reader.BaseStream.Position + thelength;
             var lastArrayName = 0;
             var arrayMeetsMax = false;
-            while ((long)reader.BaseStream.Position < endStruct && (statCount == -1 || index < statCount) && !arrayMeetsMax)
+            while (reader.BaseStream.Position < endStruct && (statCount == -1 || index < statCount) && !arrayMeetsMax)
             {
                 switch (headers[SubStruct].String)
                 {
@@ -252,11 +242,6 @@ namespace FileParser
                 }
                 else
                 {
-                    if ((long)Utils.LogSize >= reader.BaseStream.Position)
-                    {
-                        _ = Utils.HitSize;
-                    }
-
                     if (statCount > -1 && lastArrayName == 0)
                     {
                         lastArrayName = arrayStat;
@@ -279,29 +264,24 @@ namespace FileParser
                     {
                         var arrayRand = reader.ReadInt32();
                         var arrayType = reader.ReadInt32();
-                        if (reader.BaseStream.Position <= Utils.LogSize)
-                        {
-                            _ = Utils.HitSize;
-                        }
-
                         reader.ReadInt32();
                         switch (headers[arrayType].String)
                         {
                             case "ArrayProperty":
                                 arrayLength = reader.ReadInt32();
                                 reader.ReadInt32();
-                                var StructType = reader.ReadInt32();
+                                var elementType = reader.ReadInt32();
                                 reader.ReadBytes(5);
-                                var Prop1 = reader.ReadInt32();
+                                var elementCount = reader.ReadInt32();
                                 TheStats.Add(new()
                                 {
                                     Index = index,
                                     PropertyName = arrayStat,
                                     PropertyType = arrayType,
-                                    Value = StructType.ToString(),
+                                    Value = elementType.ToString(),
                                 });
 
-                                TheSubs.Add(new ArrayItem(index, reader, arrayLength - 4, arrayStat, StructType, Prop1));
+                                TheSubs.Add(new ArrayItem(index, reader, arrayLength - 4, arrayStat, elementType, elementCount));
                                 break;
                             case "AssetObjectProperty":
                                 reader.ReadBytes(4);
@@ -418,8 +398,8 @@ namespace FileParser
                             case "MapProperty":
                                 arrayLength = reader.ReadInt32();
                                 reader.ReadInt32();
-                                var V = reader.ReadInt32();
-                                if (V > 0)
+                                var keyType = reader.ReadInt32();
+                                if (keyType > 0)
                                 {
                                     TheStats.Add(new()
                                     {
@@ -427,19 +407,19 @@ namespace FileParser
                                         PropertyName = arrayStat,
                                         PropertyType = arrayType,
                                     });
-                                    TheSubs.Add(new MapItem(index, reader, arrayLength, arrayStat, V));
+                                    TheSubs.Add(new MapItem(index, reader, arrayLength, arrayStat, keyType));
                                 }
                                 else
                                 {
                                     reader.ReadByte();
-                                    var Type = reader.ReadInt32();
+                                    var entryCount = reader.ReadInt32();
                                     TheStats.Add(new()
                                     {
                                         Index = index,
                                         PropertyName = arrayStat,
                                         PropertyType = arrayType,
                                     });
-                                    TheSubs.Add(new OldMapItem(index, reader, arrayLength, arrayStat, Type));
+                                    TheSubs.Add(new OldMapItem(index, reader, arrayLength, arrayStat, entryCount));
                                 }
 
                                 break;
@@ -513,7 +493,7 @@ namespace FileParser
                             case "StructProperty":
                                 arrayLength = reader.ReadInt32();
                                 var V2 = reader.ReadInt32();
-                                var Sub2 = reader.ReadInt32();
+                                var structName = reader.ReadInt32();
                                 reader.ReadBytes(21);
                                 TheStats.Add(new()
                                 {
@@ -521,9 +501,9 @@ namespace FileParser
                                     PropertyName = arrayStat,
                                     PropertyType = arrayType,
                                     TheType = V2,
-                                    Value = Sub2.ToString(),
+                                    Value = structName.ToString(),
                                 });
-                                TheSubs.Add(new StructItem(index, reader, arrayLength, arrayStat, Sub2));
+                                TheSubs.Add(new StructItem(index, reader, arrayLength, arrayStat, structName));
                                 break;
                             case "TextProperty":
                                 reader.ReadBytes(9);
@@ -643,20 +623,19 @@ namespace FileParser
 
     public class MapItem : CoreItem
     {
-        public MapItem(int i, BinaryReader reader, int thelength, int tabname, int Prop1)
+        public MapItem(int i, BinaryReader reader, int thelength, int tabname, int keyType)
           : base(i, tabname)
         {
             List<HeaderItem> headers = ReadFile.HeadArray;
-            var position = reader.BaseStream.Position;
             PropertyType = headers.IndexOf(headers.Where(x => x.String == "MapProperty").FirstOrDefault());
             reader.ReadInt32();
-            var Prop2 = reader.ReadInt32();
+            var valueType = reader.ReadInt32();
             reader.ReadBytes(9);
             var length = reader.ReadInt32();
             for (var entry = 0; entry < length; ++entry)
             {
-                ArraySolve.ArrayType(entry, reader, tabname, Prop1, this, thelength);
-                ArraySolve.ArrayType(entry, reader, tabname, Prop2, this, thelength);
+                ArraySolve.ArrayType(entry, reader, tabname, keyType, this, thelength);
+                ArraySolve.ArrayType(entry, reader, tabname, valueType, this, thelength);
             }
         }
     }
@@ -668,7 +647,6 @@ namespace FileParser
         {
             List<HeaderItem> headers = ReadFile.HeadArray;
             var index = 0;
-            var position = reader.BaseStream.Position;
             PropertyType = headers.IndexOf(headers.Where(x => x.String == "MapProperty").FirstOrDefault());
 
             for (var j = 0; j < tabCount; ++j)
@@ -710,11 +688,10 @@ namespace FileParser
                     RowStruct = reader.ReadInt32();
                     SubStruct = RowStruct < 0 ? ReadFile.LinkArray[-RowStruct - 1].Connection : RowStruct;
                     reader.ReadBytes(12);
-                    int Num = reader.ReadInt32(), j = 0, indexTRec = 110, start = -1;
+                    int rowCount = reader.ReadInt32(), j = 0, indexTRec = 110, start = -1;
                     var position = reader.BaseStream.Position;
-                    for (var row = 0; row < Num; ++row)
+                    for (var row = 0; row < rowCount; ++row)
                     {
-                        var position2 = reader.BaseStream.Position;
                         if (indexTRec >= 0)
                         {
                             var tabNameIndex = reader.ReadInt32();

@@ -19,7 +19,7 @@ namespace FileParser
 			// The record spans thelength bytes from the current position. Reading also stops when
 			// fewer than 4 bytes remain.
 			int FinalPos = (int)reader.BaseStream.Position + thelength;
-			while ((int)reader.BaseStream.Position < FinalPos && reader.BaseStream.Position < reader.BaseStream.Length - 3)
+			while (reader.BaseStream.Position < FinalPos && reader.BaseStream.Position < reader.BaseStream.Length - 3)
 			{
 				int myint = reader.ReadInt32();
 				if (myint < ReadFile.HeadArray.Count && myint >= 0)
