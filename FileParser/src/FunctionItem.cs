@@ -127,21 +127,21 @@ namespace FileParser
 
 			string tmpconvertstr = "";
 			int myInt;			
-			int tmplen2 = 0;
-			int tmpoper = 0;
+			int opcodeOffset = 0;
+			int opcode = 0;
 			int myoper = 0;
 			byte meByte;
 
 			// The loop stops at FinalPos or when fewer than 9 bytes remain in the stream, so a bad
 			// length cannot run the reader past the end of the file. Operands read near that limit
 			// can still hit the end.
-			while ((int)reader.BaseStream.Position < FinalPos && reader.BaseStream.Position < reader.BaseStream.Length - 8)
+			while (reader.BaseStream.Position < FinalPos && reader.BaseStream.Position < reader.BaseStream.Length - 8)
 			{
-				// tmplen2 is the file offset of the opcode byte itself. It is stored as Value4 on
+				// opcodeOffset is the file offset of the opcode byte itself. It is stored as Value4 on
 				// every row so that each row can be traced back to its place in the file.
-				tmplen2 = (int)reader.BaseStream.Position;
-				tmpoper = reader.ReadByte();
-				switch (tmpoper)
+				opcodeOffset = (int)reader.BaseStream.Position;
+				opcode = reader.ReadByte();
+				switch (opcode)
 				{
 
 				// Each case must consume exactly the operand bytes of its opcode. If a case reads
@@ -156,8 +156,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
 						});
 					}
 					break;
@@ -173,8 +173,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
                             Value3 = "*Variable*",
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
 						});
 					}
 					break;
@@ -189,8 +189,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
                             Value2 = "*~*Fin*~*",
                             Value3 = BitConverter.ToString(reader.ReadBytes(6)),
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
                     }
 					break;
@@ -205,8 +205,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
 							Value3 = "*Go To True (If above statement)*",
-							Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -221,8 +221,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
 							Value3 = "*Go To False (If below statement)*",
-							Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -237,8 +237,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
                             Value3 = "*UNKNOWN SKIP*",
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -256,12 +256,12 @@ namespace FileParser
 							Value = Utils.GetConst(myInt),
 							Value2 = Convert.ToString(myInt),
 							Value3 = "*Set Variable*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper 
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode 
 						});
 
 						// The byte after the int is checked for an inline operand of kind 0 or 1.
-						// Those rows show offset tmplen2 + 5, which is the opcode byte plus the
+						// Those rows show offset opcodeOffset + 5, which is the opcode byte plus the
 						// 4-byte int.
 						myoper = reader.ReadByte();
                         if (myoper == 0)
@@ -273,7 +273,7 @@ namespace FileParser
                                 PropertyType = ThisArrayName,
                                 Value = Utils.GetConst(reader.ReadInt32()),
 								Value3 = "*Function Value*",
-								Value4 = Convert.ToString(tmplen2 + 5),
+								Value4 = Convert.ToString(opcodeOffset + 5),
                                 TheType = 0
                             });
                         }
@@ -286,7 +286,7 @@ namespace FileParser
                                 PropertyType = ThisArrayName,
                                 Value = Utils.GetConst(reader.ReadInt32()),
 								Value3 = "*Custom Value*",
-								Value4 = Convert.ToString(tmplen2 + 5),
+								Value4 = Convert.ToString(opcodeOffset + 5),
                                 TheType = 1
                             });
                         }
@@ -307,9 +307,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -323,8 +323,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value2 = "*~*End*~*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -337,9 +337,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -367,8 +367,8 @@ namespace FileParser
                                     Value = Utils.GetConst(reader.ReadInt32()),
                                     Value2 = Convert.ToString(reader.ReadInt32()),
 									Value3 = Utils.GetConst(reader.ReadInt32()) + " - " + myoper.ToString(),
-                                    Value4 = Convert.ToString(tmplen2),
-                                    TheType = tmpoper
+                                    Value4 = Convert.ToString(opcodeOffset),
+                                    TheType = opcode
                                 });
 								cou++;
 								TheStats.Add(new SaveObject()
@@ -377,8 +377,8 @@ namespace FileParser
 									PropertyName = ThisArrayName,
 									PropertyType = ThisArrayName,
 									Value2 = Convert.ToString(reader.ReadByte()),
-									Value4 = Convert.ToString(tmplen2),
-									TheType = tmpoper
+									Value4 = Convert.ToString(opcodeOffset),
+									TheType = opcode
 								});
 								cou++;
 							}
@@ -390,8 +390,8 @@ namespace FileParser
                                 Value = Utils.GetConst(reader.ReadInt32()),
                                 Value2 = Convert.ToString(reader.ReadInt32()),
 								Value3 = Utils.GetConst(reader.ReadInt32()) + " - " + myoper.ToString(),
-								Value4 = Convert.ToString(tmplen2),
-                                TheType = tmpoper
+								Value4 = Convert.ToString(opcodeOffset),
+                                TheType = opcode
                             });
 							cou++;
 							TheStats.Add(new SaveObject()
@@ -400,8 +400,8 @@ namespace FileParser
 								PropertyName = ThisArrayName,
 								PropertyType = ThisArrayName,
 								Value2 = Convert.ToString(reader.ReadByte()),
-								Value4 = Convert.ToString(tmplen2),
-								TheType = tmpoper
+								Value4 = Convert.ToString(opcodeOffset),
+								TheType = opcode
 							});
 							cou++;
 
@@ -413,8 +413,8 @@ namespace FileParser
                                 Value = Utils.GetConst(reader.ReadInt32()),
                                 Value2 = Convert.ToString(reader.ReadInt32()),
 								Value3 = Utils.GetConst(reader.ReadInt32()) + " - " + myoper.ToString(),
-								Value4 = Convert.ToString(tmplen2),
-                                TheType = tmpoper
+								Value4 = Convert.ToString(opcodeOffset),
+                                TheType = opcode
                             });
 						}
 						else if (myoper == 23)
@@ -426,8 +426,8 @@ namespace FileParser
 								PropertyType = ThisArrayName,
 								Value = Utils.GetConst(reader.ReadInt32()),
 								Value3 = Utils.GetConst(reader.ReadInt32()) + " - " + myoper.ToString(),
-								Value4 = Convert.ToString(tmplen2),
-								TheType = tmpoper
+								Value4 = Convert.ToString(opcodeOffset),
+								TheType = opcode
 							});
 						}
 						else if (myoper == 105)
@@ -439,7 +439,7 @@ namespace FileParser
 								PropertyType = ThisArrayName,
 								Value2 = Convert.ToString(myoper),
 								Value3 = BitConverter.ToString(reader.ReadBytes(2)),
-                                Value4 = Convert.ToString(tmplen2),
+                                Value4 = Convert.ToString(opcodeOffset),
 								TheType = 105
 							});
 						}
@@ -454,8 +454,8 @@ namespace FileParser
                                 Value = Utils.GetConst(reader.ReadInt32()),
                                 Value2 = Convert.ToString(reader.ReadInt32()),
                                 Value3 = Utils.GetConst(reader.ReadInt32()) + " - " + myoper.ToString(),
-                                Value4 = Convert.ToString(tmplen2),
-                                TheType = tmpoper
+                                Value4 = Convert.ToString(opcodeOffset),
+                                TheType = opcode
                             });
                         }
 
@@ -474,8 +474,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = ReadFile.HeadArray[reader.ReadInt32()].String,
                             Value3 = "*Name from Header* - " + Convert.ToString(reader.ReadInt32()),
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -491,8 +491,8 @@ namespace FileParser
                             PropertyType = ThisArrayName,
                             Value = Utils.GetConst(myInt),
                             Value3 = "*Name from Link*",
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -507,8 +507,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
 							Value3 = "*Int*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -523,8 +523,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadSingle()),
 							Value3 = "*Float*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -551,8 +551,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
                             Value = String.Join("", theString),
                             Value3 = "*String*",
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -567,8 +567,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
                             Value = Utils.GetConst(reader.ReadInt32()),
                             Value3 = "*NameProperty*",
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -583,8 +583,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
                             Value = ReadFile.HeadArray[reader.ReadInt32()].String,
                             Value3 = "*Name from Header* - " + Convert.ToString(reader.ReadInt32()),
-                            Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+                            Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -599,8 +599,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadSingle()) + " - " + Convert.ToString(reader.ReadSingle()) + " - " + Convert.ToString(reader.ReadSingle()),
 							Value3 = "*Rotation*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -615,8 +615,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadSingle()) + " - " + Convert.ToString(reader.ReadSingle()) + " - " + Convert.ToString(reader.ReadSingle()),
 							Value3 = "*Vector*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -631,8 +631,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadByte()),
 							Value3 = "*Byte*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -647,8 +647,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = "Yes",
 							Value3 = "*Boolean Yes*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -663,8 +663,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = "No",
 							Value3 = "*Boolean No*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -694,8 +694,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(meByte),
 							Value3 = tmpconvertstr,
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
 						});
 					}
 					break;
@@ -708,10 +708,10 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
+                            Value2 = Convert.ToString(opcode),
 							Value3 = "Empty?",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -726,8 +726,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
 							Value3 = "*Class Reference*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -742,8 +742,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
 							Value2 = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -756,9 +756,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -771,9 +771,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -786,9 +786,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -803,8 +803,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
 							Value2 = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-                            TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+                            TheType = opcode
                         });
 					}
 					break;
@@ -817,9 +817,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -832,10 +832,10 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-							Value2 = Convert.ToString(tmpoper),
+							Value2 = Convert.ToString(opcode),
 							Value3 = BitConverter.ToString(reader.ReadBytes(7)),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 
@@ -851,8 +851,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadSingle()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -866,8 +866,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -880,8 +880,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
 						});
 						TheStats.Add(new SaveObject()
 						{
@@ -889,8 +889,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
 						});
 					}
 					break;
@@ -904,8 +904,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -918,9 +918,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -934,8 +934,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -949,8 +949,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Convert.ToString(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -963,10 +963,10 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-							Value2 = Convert.ToString(tmpoper),
+							Value2 = Convert.ToString(opcode),
 							Value3 = "*Line Terminates*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -980,8 +980,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value2 = "*~*Start*~*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
 						});
 					}
 					break;
@@ -994,9 +994,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1010,8 +1010,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1024,9 +1024,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1039,9 +1039,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1057,8 +1057,8 @@ namespace FileParser
 							Value = Utils.GetConst(reader.ReadInt32()),
 							Value2 = Convert.ToString(reader.ReadInt32()),
 							Value3 = Convert.ToString(reader.ReadInt32()) + " - " + myoper.ToString(),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1071,9 +1071,9 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-                            Value2 = Convert.ToString(tmpoper),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+                            Value2 = Convert.ToString(opcode),
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1086,8 +1086,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1100,8 +1100,8 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1116,8 +1116,8 @@ namespace FileParser
 							PropertyType = ThisArrayName,
 							Value = Utils.GetConst(reader.ReadInt32()),
 							Value3 = "*Name from Link*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 					}
 					break;
@@ -1130,10 +1130,10 @@ namespace FileParser
 							Index = cou,
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
-							Value2 = Convert.ToString(tmpoper),
+							Value2 = Convert.ToString(opcode),
 							Value3 = "*Escaping*",
-							Value4 = Convert.ToString(tmplen2),
-							TheType = tmpoper
+							Value4 = Convert.ToString(opcodeOffset),
+							TheType = opcode
                         });
 						// Skips raw bytes up to and including the next byte equal to 22, so the 22
 						// is consumed here and never reaches the switch. The extra row records it
@@ -1152,7 +1152,7 @@ namespace FileParser
 							PropertyName = ThisArrayName,
 							PropertyType = ThisArrayName,
 							Value3 = "*End*",
-							Value4 = Convert.ToString(tmplen2),
+							Value4 = Convert.ToString(opcodeOffset),
 							TheType = 22
                         });
 					}
@@ -1163,7 +1163,7 @@ namespace FileParser
 				// error count is raised.
 				default:
 					TheStats.Add(new SaveObject() { Index = cou, PropertyName = ThisArrayName, PropertyType = ThisArrayName, 
-						Value = "INCOMPLETE ERROR", Value3 = "INCOMPLETE ERROR", Value4 = Convert.ToString(tmplen2), 
+						Value = "INCOMPLETE ERROR", Value3 = "INCOMPLETE ERROR", Value4 = Convert.ToString(opcodeOffset), 
 						TheType = 999 }); // INCOMPLETE ERROR
 					reader.BaseStream.Position = FinalPos; // We can't determine the actual value
 					ReadFile.FunErrCount++;
