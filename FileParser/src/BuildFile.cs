@@ -126,10 +126,10 @@ namespace FileParser
             #endregion
             List<Byte> CatArray = new List<byte>();
             #region CatArray
-            // BSize is the file offset of the first content block. It is the header plus the 4
-            // zero bytes, every table and the gap, with 72 or 104 bytes per category entry. Those
-            // per-entry sizes must match the fields the loop below writes for each version.
-            int BSize = ReadFile.HeaderSize + 4 + FNameArray.Count + LinkArray.Count + FileData.GapSize + IntArray.Count + StringArray.Count + ReadFile.CatArray.Count * (ReadFile.VType == 1 ? 72 : 104);
+            // contentOffset is the file offset of the first content block. It is the header plus
+            // the 4 zero bytes, every table and the gap, with 72 or 104 bytes per category entry.
+            // Those per-entry sizes must match the fields the loop below writes for each version.
+            int contentOffset = ReadFile.HeaderSize + 4 + FNameArray.Count + LinkArray.Count + FileData.GapSize + IntArray.Count + StringArray.Count + ReadFile.CatArray.Count * (ReadFile.VType == 1 ? 72 : 104);
             for (int i = 0; i < ReadFile.CatArray.Count; i++)
             {
                 var item = ReadFile.CatArray[i];
@@ -145,7 +145,7 @@ namespace FileParser
                     // The block size goes in before its offset, so a category entry holds both the
                     // length and the position of its content.
                     CatArray.AddRange(BitConverter.GetBytes(ContentArray[i].Count));
-                    CatArray.AddRange(BitConverter.GetBytes(BSize));
+                    CatArray.AddRange(BitConverter.GetBytes(contentOffset));
                 }
                 else
                 {
@@ -159,7 +159,7 @@ namespace FileParser
                     CatArray.AddRange(BitConverter.GetBytes((Int16)item.Unknown1));
                     CatArray.AddRange(BitConverter.GetBytes(ContentArray[i].Count));
                     CatArray.AddRange(BitConverter.GetBytes(item.Unknown2));
-                    CatArray.AddRange(BitConverter.GetBytes(BSize));
+                    CatArray.AddRange(BitConverter.GetBytes(contentOffset));
                     CatArray.AddRange(BitConverter.GetBytes(item.K));
                     CatArray.AddRange(BitConverter.GetBytes(item.L));
                     CatArray.AddRange(BitConverter.GetBytes(item.M));
@@ -187,7 +187,7 @@ namespace FileParser
                 }
                 // Moving the offset on by this block's size makes the next entry point just past
                 // it, in the same order the blocks are written.
-                BSize += ContentArray[i].Count;
+                contentOffset += ContentArray[i].Count;
             }
             #endregion
 
@@ -196,35 +196,35 @@ namespace FileParser
             // moved by g bytes. When the header is 185 bytes the shift is 0.
             if (ReadFile.HeaderSize == 185 || ReadFile.g > 0)
             {
-                int ghsCompatability = (ReadFile.HeaderSize == 185 ? 0 : ReadFile.g);
+                int shift = (ReadFile.HeaderSize == 185 ? 0 : ReadFile.g);
                 Header = new byte[ReadFile.HeaderSize];
                 // The original header is copied and only the offsets and counts are patched, so
                 // all other header bytes survive unchanged.
                 Buffer.BlockCopy(FileData.Bytes, 0, Header, 0, ReadFile.HeaderSize);
-                int headervar = ReadFile.HeaderSize;
-                // headervar is a running offset. Each += leaves the end of one section, which is
+                int offset = ReadFile.HeaderSize;
+                // offset runs on: each += leaves the end of one section, which is
                 // where the next one starts. The statements must follow the write order: names,
                 // links, categories, indices, strings.
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar += FNameArray.Count), 0, Header, 69 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar += LinkArray.Count), 0, Header, 61 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar += CatArray.Count), 0, Header, 73 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar += IntArray.Count), 0, Header, 81 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar += StringArray.Count), 0, Header, 165 + ghsCompatability, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset += FNameArray.Count), 0, Header, 69 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset += LinkArray.Count), 0, Header, 61 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset += CatArray.Count), 0, Header, 73 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset += IntArray.Count), 0, Header, 81 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset += StringArray.Count), 0, Header, 165 + shift, 4);
                 // The +4 covers the 4 zero bytes written before the content.
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar + 4), 0, Header, 24 + ghsCompatability, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset + 4), 0, Header, 24 + shift, 4);
                 for (int i = 0; i < ContentArray.Count; i++)
                 {
-                    headervar += ContentArray[i].Count;
+                    offset += ContentArray[i].Count;
                 }
                 // After the loop this is the end of all content, again plus the 4-byte lead-in.
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar + 4), 0, Header, 169 + ghsCompatability, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset + 4), 0, Header, 169 + shift, 4);
 
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 41 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.CatArray.Count), 0, Header, 57 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.LinkArray.Count), 0, Header, 65 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.StringArray.Count), 0, Header, 77 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.CatArray.Count), 0, Header, 109 + ghsCompatability, 4);
-                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 113 + ghsCompatability, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 41 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.CatArray.Count), 0, Header, 57 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.LinkArray.Count), 0, Header, 65 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.StringArray.Count), 0, Header, 77 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.CatArray.Count), 0, Header, 109 + shift, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 113 + shift, 4);
             }
             else if (ReadFile.HeaderSize == 193)
             {
@@ -232,25 +232,25 @@ namespace FileParser
                 // than in the other layout.
                 Header = new byte[ReadFile.HeaderSize];
                 Buffer.BlockCopy(FileData.Bytes, 0, Header, 0, ReadFile.HeaderSize);
-                int headervar = ReadFile.HeaderSize;
-                headervar += FNameArray.Count;
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar), 0, Header, 69, 4);
-                headervar += LinkArray.Count;
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar), 0, Header, 61, 4);
-                headervar += CatArray.Count;
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar), 0, Header, 73, 4);
+                int offset = ReadFile.HeaderSize;
+                offset += FNameArray.Count;
+                Buffer.BlockCopy(BitConverter.GetBytes(offset), 0, Header, 69, 4);
+                offset += LinkArray.Count;
+                Buffer.BlockCopy(BitConverter.GetBytes(offset), 0, Header, 61, 4);
+                offset += CatArray.Count;
+                Buffer.BlockCopy(BitConverter.GetBytes(offset), 0, Header, 73, 4);
                 // Here the gap follows the category table, so the offset stored at 165 points past
                 // the gap.
-                headervar += FileData.GapSize;
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar), 0, Header, 165, 4);
-                headervar += IntArray.Count;
-                headervar += StringArray.Count;
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar + 4), 0, Header, 24, 4);
+                offset += FileData.GapSize;
+                Buffer.BlockCopy(BitConverter.GetBytes(offset), 0, Header, 165, 4);
+                offset += IntArray.Count;
+                offset += StringArray.Count;
+                Buffer.BlockCopy(BitConverter.GetBytes(offset + 4), 0, Header, 24, 4);
                 for (int i = 0; i < ContentArray.Count; i++)
                 {
-                    headervar += ContentArray[i].Count;
+                    offset += ContentArray[i].Count;
                 }
-                Buffer.BlockCopy(BitConverter.GetBytes(headervar + 4), 0, Header, 169, 4);
+                Buffer.BlockCopy(BitConverter.GetBytes(offset + 4), 0, Header, 169, 4);
 
                 Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.HeadArray.Count), 0, Header, 41, 4);
                 Buffer.BlockCopy(BitConverter.GetBytes(ReadFile.CatArray.Count), 0, Header, 57, 4);

@@ -47,12 +47,11 @@ namespace FileParser
             {
                 g = Bytes[20] * 20;
             }
-            BitConverter.ToInt32(Bytes, 24 + g);
-            int export_count = BitConverter.ToInt32(Bytes, 41 + g);
+            int name_count = BitConverter.ToInt32(Bytes, 41 + g);
             HeaderSize = BitConverter.ToInt32(Bytes, 45 + g);
             int categories_count = BitConverter.ToInt32(Bytes, 57 + g);
             int links_count = BitConverter.ToInt32(Bytes, 65 + g);
-            int float_count = BitConverter.ToInt32(Bytes, 73 + g);
+            int categories_end = BitConverter.ToInt32(Bytes, 73 + g);
             int string_count = BitConverter.ToInt32(Bytes, 77 + g);
             if (HeaderSize == 185 || g > 0)
             {
@@ -60,7 +59,7 @@ namespace FileParser
             }
             if (HeaderSize == 193 || HeaderSize == 197)
             {
-                GapSize = BitConverter.ToInt32(Bytes, 165) - float_count;
+                GapSize = BitConverter.ToInt32(Bytes, 165) - categories_end;
                 VType = 2;
             }
             if (File.Exists(Path.ChangeExtension(fileName, ".uexp")))
@@ -74,7 +73,7 @@ namespace FileParser
                 {
                     reader.BaseStream.Position = HeaderSize;
                     HeadArray = new List<HeaderItem>();
-                    for (int i = 0; i < export_count; i++)
+                    for (int i = 0; i < name_count; i++)
                     {
                         HeadArray.Add(new HeaderItem(reader.ReadLengthPrefixedString(), reader.ReadUInt32()));
                     }
@@ -180,10 +179,10 @@ namespace FileParser
     {
         public string String { get; set; }
         public uint Code { get; set; }
-        public HeaderItem(string a, uint b)
+        public HeaderItem(string text, uint code)
         {
-            String = a;
-            Code = b;
+            String = text;
+            Code = code;
         }
     }
     public class LinkedItem
@@ -298,18 +297,18 @@ namespace FileParser
     {
         public int Category { get; set; }
         public int Index { get; set; }
-        public IntItem(int a, int b)
+        public IntItem(int category, int index)
         {
-            Category = a;
-            Index = b;
+            Category = category;
+            Index = index;
         }
     }
     public class StringItem
     {
         public string String { get; set; }
-        public StringItem(string a)
+        public StringItem(string text)
         {
-            String = a;
+            String = text;
         }
     }
     public class ContentItem
@@ -318,28 +317,28 @@ namespace FileParser
         public byte[] Bytes { get; set; }
         public int CatType { get; set; }
         public string CatName { get; set; }
-        public ContentItem(byte[] bytes, int b, int i)
+        public ContentItem(byte[] bytes, int catType, int i)
         {
             TheSubs = new List<CoreItem>();
             Bytes = bytes;
-            CatType = b;
+            CatType = catType;
             int link = ReadFile.CatArray[i].Neg1 * -1 - 1;
             bool linked = ReadFile.CatArray[i].Neg1 < 0 && link >= 0 && link < ReadFile.LinkArray.Count
                 && ReadFile.LinkArray[link].Connection >= 0 && ReadFile.LinkArray[link].Connection < ReadFile.HeadArray.Count;
-            int AGGEN = linked ? ReadFile.LinkArray[link].Connection : ReadFile.HeadArray.FindIndex(x => x.String == "None");
+            int catNameIndex = linked ? ReadFile.LinkArray[link].Connection : ReadFile.HeadArray.FindIndex(x => x.String == "None");
             CatName = linked ? ReadFile.HeadArray[ReadFile.LinkArray[link].Connection].String : "";
             using (MemoryStream file = new MemoryStream(bytes))
             {
                 using (BinaryReader reader = new BinaryReader(file))
                 {
-                    switch (b)
+                    switch (catType)
                     {
                         case 1:
                             if (CatName == "Function")
                             {
                                 try
                                 {
-                                    TheSubs.Add(new FunctionItem(0, reader, bytes.Length, AGGEN));
+                                    TheSubs.Add(new FunctionItem(0, reader, bytes.Length, catNameIndex));
                                 }
                                 catch
                                 {
@@ -349,7 +348,7 @@ namespace FileParser
                             }
                             try
                             {
-                                TheSubs.Add(new VariableItem(0, reader, bytes.Length, AGGEN));
+                                TheSubs.Add(new VariableItem(0, reader, bytes.Length, catNameIndex));
                             }
                             catch
                             {
@@ -359,13 +358,13 @@ namespace FileParser
                         case 9:
                             try
                             {
-                                TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                TheSubs.Add(new StructItem(0, reader, bytes.Length, catNameIndex, catNameIndex, -1));
                                 if (CatName.Contains("BlueprintGeneratedClass"))
                                 {
                                     long prev_pos = reader.BaseStream.Position;
                                     Bytes = reader.ReadBytes(bytes.Length - (int)prev_pos);
                                     reader.BaseStream.Position = prev_pos;
-                                    TheSubs.Add(new BlueprintItem(0, reader, bytes.Length, AGGEN));
+                                    TheSubs.Add(new BlueprintItem(0, reader, bytes.Length, catNameIndex));
                                 }
                             }
                             catch
@@ -381,7 +380,7 @@ namespace FileParser
                                 {
                                     TheSubs.RemoveAt(TheSubs.Count - 1);
                                     reader.BaseStream.Position = reader.BaseStream.Position - 4;
-                                    TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                    TheSubs.Add(new StructItem(0, reader, bytes.Length, catNameIndex, catNameIndex, -1));
                                     Bytes = reader.ReadBytes(bytes.Length - (int)reader.BaseStream.Position);
                                 }
                             }
@@ -393,7 +392,7 @@ namespace FileParser
                         default:
                             try
                             {
-                                TheSubs.Add(new StructItem(0, reader, bytes.Length, AGGEN, AGGEN, -1));
+                                TheSubs.Add(new StructItem(0, reader, bytes.Length, catNameIndex, catNameIndex, -1));
                                 if (bytes.Length - reader.BaseStream.Position > 4)
                                 {
                                     CoreItem WS = new CoreItem

@@ -152,14 +152,14 @@ namespace FileParser
                                 if (HeaderList[TheStats.TheType].String == "None")
                                 {
                                     TheFinalBytes.AddRange(new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 });
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                     TheFinalBytes.AddRange(new byte[5]);
                                     TheFinalBytes.Add(Convert.ToByte(TheStats.Value));
                                 }
                                 else
                                 {
                                     TheFinalBytes.AddRange(new byte[] { 8, 0, 0, 0, 0, 0, 0, 0 });
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                     TheFinalBytes.AddRange(new byte[5]);
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt64(TheStats.Value)));
                                 }
@@ -167,14 +167,14 @@ namespace FileParser
                             case "EnumProperty":
                                 TheFinalBytes.Add(8);
                                 TheFinalBytes.AddRange(new byte[7]);
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                 TheFinalBytes.AddRange(new byte[5]);
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.Value)));
                                 TheFinalBytes.AddRange(new byte[4]);
                                 break;
                             case "FloatProperty":
                                 TheFinalBytes.AddRange(new byte[] { 4, 0, 0, 0 });
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                 TheFinalBytes.Add(0);
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToSingle(TheStats.Value)));
                                 break;
@@ -211,7 +211,7 @@ namespace FileParser
 
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(MapBytes.Count + 8));
                                 TheFinalBytes.AddRange(new byte[9]);
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheSubs.TheSubs.Count)));
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(TheSubs.TheSubs.Count));
                                 TheFinalBytes.AddRange(MapBytes);
                                 break;
                             case "NameProperty":
@@ -226,13 +226,13 @@ namespace FileParser
                                 {
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(HeaderList.IndexOf(HeaderList.Where(y => y.String == "None").FirstOrDefault())));
                                     TheFinalBytes.AddRange(new byte[8]);
-                                    CoreItem ObjJectDTC = theSubs.TheSubs[0];
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(ObjJectDTC.TheStats.Count()));
-                                    for (int j = 0; j < ObjJectDTC.TheSubs.Count; j++)
+                                    CoreItem ObjectDTC = theSubs.TheSubs[0];
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(ObjectDTC.TheStats.Count()));
+                                    for (int j = 0; j < ObjectDTC.TheSubs.Count; j++)
                                     {
-                                        TheFinalBytes.AddRange(BitConverter.GetBytes(ObjJectDTC.TheStats[j].PropertyName));
-                                        TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(ObjJectDTC.TheStats[j].Value)));
-                                        TheFinalBytes.AddRange(StructOutput(ObjJectDTC.TheSubs[j], HeaderList));
+                                        TheFinalBytes.AddRange(BitConverter.GetBytes(ObjectDTC.TheStats[j].PropertyName));
+                                        TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(ObjectDTC.TheStats[j].Value)));
+                                        TheFinalBytes.AddRange(StructOutput(ObjectDTC.TheSubs[j], HeaderList));
                                     }
 
                                 }
@@ -253,7 +253,7 @@ namespace FileParser
                             case "StructProperty":
                                 List<Byte> SubStructBytes = StructOutput(TheSubs, HeaderList);
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(SubStructBytes.Count));
-                                TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                 TheFinalBytes.AddRange(BitConverter.GetBytes(TheSubs.SubStruct));
                                 TheFinalBytes.AddRange(new byte[21]);
                                 TheFinalBytes.AddRange(SubStructBytes);
@@ -264,7 +264,7 @@ namespace FileParser
                                 {
                                     TheFinalBytes.AddRange(BitConverter.GetBytes(5));
                                     TheFinalBytes.AddRange(new byte[5]);
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                     TheFinalBytes.Add(255);
                                 }
                                 else if (TheStats.Value4 != null)
@@ -280,7 +280,7 @@ namespace FileParser
                                 {
                                     TheFinalBytes.AddRange(BitConverter.GetBytes((Utils.ContainsUnicodeCharacter(TheStats.Value) ? TheStats.Value.Length * 2 + 1 : TheStats.Value.Length > 0 ? TheStats.Value.Length : -1) + (TheStats.Value2.Length > 0 ? TheStats.Value2.Length : -1) + TheStats.Value3.Length + 20));
                                     TheFinalBytes.AddRange(new byte[5]);
-                                    TheFinalBytes.AddRange(BitConverter.GetBytes(Convert.ToInt32(TheStats.TheType)));
+                                    TheFinalBytes.AddRange(BitConverter.GetBytes(TheStats.TheType));
                                     TheFinalBytes.Add(0);
                                     TheFinalBytes.AddRange(Utils.StringToByte(TheStats.Value2));
                                     TheFinalBytes.AddRange(Utils.StringToByte(TheStats.Value3));
