@@ -176,37 +176,37 @@ namespace Asset_Editor
         {
             if (IsComplete)
             {
-                OpenFileDialog Dv;
-                OpenFileDialog Df;
+                OpenFileDialog pakDialog;
+                OpenFileDialog outputDialog;
 
-                Dv = new OpenFileDialog
+                pakDialog = new OpenFileDialog
                 {
                     Title = "Select location of Pak files",
                     ValidateNames = false,
                     CheckFileExists = false,
                     FileName = "Select the Pak folder"
                 };
-                Dv.ShowDialog();
-                if (Dv.FileName != "Select the Pak folder")
+                pakDialog.ShowDialog();
+                if (pakDialog.FileName != "Select the Pak folder")
                 {
-                    Df = new OpenFileDialog
+                    outputDialog = new OpenFileDialog
                     {
                         Title = "Select folder to save files",
                         ValidateNames = false,
                         CheckFileExists = false,
                         FileName = "Pick a folder to save output"
                     };
-                    Df.ShowDialog();
+                    outputDialog.ShowDialog();
 
-                    if (Df.FileName != "Pick a folder to save output")
+                    if (outputDialog.FileName != "Pick a folder to save output")
                     {
-                        PackLocation = Path.GetDirectoryName(Dv.FileName);
-                        SelectedPath = Path.GetDirectoryName(Df.FileName) + "\\";
+                        PackLocation = Path.GetDirectoryName(pakDialog.FileName);
+                        SelectedPath = Path.GetDirectoryName(outputDialog.FileName) + "\\";
                         ConsoleManager.Show();
                         IsComplete = false;
                         Console.WriteLine("Starting console...");
-                        var F = new Task(FireAway);
-                        F.Start();
+                        var unpackTask = new Task(FireAway);
+                        unpackTask.Start();
                     }
                 }
             }
@@ -231,85 +231,85 @@ namespace Asset_Editor
                 {
                     var FileSize = new FileInfo(files[i]).Length;
                     Console.WriteLine("Starting File");
-                    using (var B = new BinaryReader(File.Open(files[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    using (var reader = new BinaryReader(File.Open(files[i], FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                     {
                         Console.WriteLine("File opened");
-                        B.BaseStream.Position = FileSize-1;
+                        reader.BaseStream.Position = FileSize-1;
 
-                        while (B.ReadByte() == 0)
+                        while (reader.ReadByte() == 0)
                         {
-                            B.BaseStream.Position -= 2;
+                            reader.BaseStream.Position -= 2;
                         }
-                        B.BaseStream.Position -= 4;
+                        reader.BaseStream.Position -= 4;
                         // This check will occur if an extra 4 bytes are embedded in newer FN paks
-                        if (B.ReadInt32() == 0x62696C5A)
+                        if (reader.ReadInt32() == 0x62696C5A)
                         {
-                            B.BaseStream.Position -= 4;
+                            reader.BaseStream.Position -= 4;
                         }
-                        B.BaseStream.Position -= 40;
+                        reader.BaseStream.Position -= 40;
 
-                        Console.WriteLine("TotalStart = " + B.BaseStream.Position);
-                        var PakVersion = B.ReadInt16();
+                        Console.WriteLine("TotalStart = " + reader.BaseStream.Position);
+                        var PakVersion = reader.ReadInt16();
                         if (PakVersion == 0)
                         {
-                            B.BaseStream.Position -= 3;
-                            PakVersion = B.ReadInt16();
+                            reader.BaseStream.Position -= 3;
+                            PakVersion = reader.ReadInt16();
                         }
 
                         Console.WriteLine("Pak Version = " + PakVersion);
 
                         // Unknown
-                        B.ReadInt16();
+                        reader.ReadInt16();
 
                         // Start of directory data
-                        var StartDir = BitConverter.ToInt64(B.ReadBytes(8), 0);
+                        var StartDir = BitConverter.ToInt64(reader.ReadBytes(8), 0);
                         // Length of directory
-                        var Length = BitConverter.ToInt64(B.ReadBytes(8), 0);
+                        var Length = BitConverter.ToInt64(reader.ReadBytes(8), 0);
 
                         Console.WriteLine("Start = " + StartDir);
                         Console.WriteLine("Length = " + Length);
 
-                        B.ReadBytes(20);
-                        B.BaseStream.Position = StartDir;
+                        reader.ReadBytes(20);
+                        reader.BaseStream.Position = StartDir;
 
                         //Directory Setup
-                        var PakDir = B.ReadLengthPrefixedString();
+                        var PakDir = reader.ReadLengthPrefixedString();
                         PakDir = PakDir.Replace("../", "").Replace("/", @"\");
                         Console.WriteLine("Directory = " + PakDir);
-                        var fileCount = B.ReadInt32();
+                        var fileCount = reader.ReadInt32();
                         Console.WriteLine("FileCount = " + fileCount);
                         for (var j = 0; j < fileCount; j++)
                         {
                             var copyRecords = new List<long[]>();
 
-                            var outputPath = B.ReadLengthPrefixedString().Replace('/', '\\');
+                            var outputPath = reader.ReadLengthPrefixedString().Replace('/', '\\');
                             
                             //File Setup
-                            var StartRange = B.ReadInt64();
-                            var payloadSize = B.ReadInt32();
-                            B.ReadBytes(4);
-                            var decompPayloadSize = B.ReadInt32();
-                            B.ReadBytes(4);
+                            var StartRange = reader.ReadInt64();
+                            var payloadSize = reader.ReadInt32();
+                            reader.ReadBytes(4);
+                            var decompPayloadSize = reader.ReadInt32();
+                            reader.ReadBytes(4);
                             //Compression method, 0 is none, 1 is zip, 259 is LZ4
-                            var compMethod = PakVersion == 8 ? B.ReadByte() : B.ReadInt32();
-                            B.ReadBytes(20); // SHA1
+                            var compMethod = PakVersion == 8 ? reader.ReadByte() : reader.ReadInt32();
+                            reader.ReadBytes(20); // SHA1
 
                             if (compMethod != 0)
                             {
-                                var recs = B.ReadInt32();
+                                var recs = reader.ReadInt32();
                                 for (var s = 0; s < recs; s++)
                                 {
                                     var copyRecord = new long[2];
-                                    copyRecord[0] = PakVersion >= 8 ? StartRange + B.ReadInt64() : B.ReadInt64();
-                                    copyRecord[1] = PakVersion >= 8 ? StartRange + B.ReadInt64() : B.ReadInt64();
+                                    copyRecord[0] = PakVersion >= 8 ? StartRange + reader.ReadInt64() : reader.ReadInt64();
+                                    copyRecord[1] = PakVersion >= 8 ? StartRange + reader.ReadInt64() : reader.ReadInt64();
                                     copyRecords.Add(copyRecord);
                                 }
                             }
 
-                            B.ReadByte();
-                            var compressBlockSIze = B.ReadInt32();
+                            reader.ReadByte();
+                            var compressBlockSize = reader.ReadInt32();
 
-                            var subfileStartPos = B.BaseStream.Position;
+                            var subfileStartPos = reader.BaseStream.Position;
 
                             var dataStream = new byte[decompPayloadSize * 10L < 2147000000L ? decompPayloadSize * 10 : 2147000000];
 
@@ -318,9 +318,9 @@ namespace Asset_Editor
                                 var pos = 0; //main file buffer increment
                                 for (var s = 0; s < copyRecords.Count; s++)
                                 {
-                                    B.BaseStream.Position = copyRecords[s][0];
+                                    reader.BaseStream.Position = copyRecords[s][0];
                                     var subfileSize = copyRecords[s][1] - copyRecords[s][0];
-                                    var payload = B.ReadBytes((int)subfileSize);
+                                    var payload = reader.ReadBytes((int)subfileSize);
 
                                     switch (compMethod)
                                     {
@@ -328,12 +328,12 @@ namespace Asset_Editor
                                             var fullBlock = Ionic.Zlib.ZlibStream.UncompressBuffer(payload);
                                             //Had to process in correct order
                                             Buffer.BlockCopy(fullBlock, 0, dataStream, pos, fullBlock.Length);
-                                            pos += compressBlockSIze;
+                                            pos += compressBlockSize;
                                                     break;
                                         case 259:
                                             LZ4Codec.Decode(payload, 0, payload.Length, dataStream, pos,
-                                                ((decompPayloadSize - s * compressBlockSIze) > compressBlockSIze ? compressBlockSIze : (decompPayloadSize - s * compressBlockSIze)) * 10);
-                                            pos += compressBlockSIze;
+                                                ((decompPayloadSize - s * compressBlockSize) > compressBlockSize ? compressBlockSize : (decompPayloadSize - s * compressBlockSize)) * 10);
+                                            pos += compressBlockSize;
                                                 break;
                                         default:
                                             Buffer.BlockCopy(payload, 0, dataStream, pos, (int)subfileSize);
@@ -344,8 +344,8 @@ namespace Asset_Editor
                             }
                             else
                             {
-                                B.BaseStream.Position = StartRange + (PakVersion == 9 ? 50 : 53);
-                                var payload = B.ReadBytes(payloadSize);
+                                reader.BaseStream.Position = StartRange + (PakVersion == 9 ? 50 : 53);
+                                var payload = reader.ReadBytes(payloadSize);
                                 switch (compMethod)
                                 {
                                     case 1:
@@ -361,30 +361,30 @@ namespace Asset_Editor
                             }
 
                             //File Setting
-                            var path2 = SelectedPath + PakDir + (outputPath.Contains("\\")
+                            var saveDir = SelectedPath + PakDir + (outputPath.Contains("\\")
                                 ? outputPath.Remove(outputPath.LastIndexOf('\\'))
                                 : "");
-                            var saveDir = SelectedPath + PakDir + outputPath;
-                            if (!IsInsideFolder(SelectedPath, saveDir))
+                            var savePath = SelectedPath + PakDir + outputPath;
+                            if (!IsInsideFolder(SelectedPath, savePath))
                             {
                                 Console.WriteLine("Skipped entry outside output folder: " + outputPath);
-                                B.BaseStream.Position = subfileStartPos;
+                                reader.BaseStream.Position = subfileStartPos;
                                 continue;
                             }
-                            if (!Directory.Exists(@"\\?\" + path2))
+                            if (!Directory.Exists(@"\\?\" + saveDir))
                             {
-                                Directory.CreateDirectory(@"\\?\" + path2);
+                                Directory.CreateDirectory(@"\\?\" + saveDir);
                             }
 
                             var size = decompPayloadSize;
                             var newData = new byte[size];
                             Array.Copy(dataStream, 0, newData, 0, newData.Length);
 
-                            File.WriteAllBytes(@"\\?\" + saveDir, newData);
+                            File.WriteAllBytes(@"\\?\" + savePath, newData);
                             
                             //Setup next thing
-                            B.BaseStream.Position = subfileStartPos;
-                            Console.WriteLine((i + 1) + "/" + files.Length + "|" + (j + 1) + "/" + fileCount + " - " + saveDir);
+                            reader.BaseStream.Position = subfileStartPos;
+                            Console.WriteLine((i + 1) + "/" + files.Length + "|" + (j + 1) + "/" + fileCount + " - " + savePath);
                         }
                     }
                 }
@@ -696,21 +696,21 @@ namespace Asset_Editor
                     {
                         if (string.IsNullOrEmpty(text[i])) continue;
 
-                        var world = text[i].Split('\t');
+                        var cells = text[i].Split('\t');
 
                         if (overwrite == "New")
                         {
-                            ReadFile.HeadArray.Insert(actualHeading + i, new HeaderItem(world[0], Utils.ParseUInt(world[1], 0)));
+                            ReadFile.HeadArray.Insert(actualHeading + i, new HeaderItem(cells[0], Utils.ParseUInt(cells[1], 0)));
                             continue;
                         }
 
                         if (actualHeading + i >= ReadFile.HeadArray.Count)
                         {
-                            ReadFile.HeadArray.Add(new HeaderItem(world[0], Utils.ParseUInt(world[1],0)));
+                            ReadFile.HeadArray.Add(new HeaderItem(cells[0], Utils.ParseUInt(cells[1],0)));
                             continue;
                         }
 
-                        ReadFile.HeadArray[actualHeading + i] = new HeaderItem(world[0], Utils.ParseUInt(world[1],0));
+                        ReadFile.HeadArray[actualHeading + i] = new HeaderItem(cells[0], Utils.ParseUInt(cells[1],0));
                     }
                 }
                 else if (first.Length == 9)
@@ -719,20 +719,20 @@ namespace Asset_Editor
                     {
                         if (string.IsNullOrEmpty(text[i])) continue;
 
-                        var world = text[i].Split('\t');
+                        var cells = text[i].Split('\t');
 
                         if (overwrite == "New")
                         {
                             var newItem = new SaveObject
                             {
-                                Index = Utils.ParseInt(world[0], 0),
-                                PropertyName = this.GetHeaderIndex(world[1]),
-                                PropertyType = this.GetHeaderIndex(world[2]),
-                                Value = world[4],
-                                Value2 = world[5],
-                                Value3 = world[6],
-                                Value4 = world[7],
-                                TheType = Utils.ParseInt(world[8], 0)
+                                Index = Utils.ParseInt(cells[0], 0),
+                                PropertyName = this.GetHeaderIndex(cells[1]),
+                                PropertyType = this.GetHeaderIndex(cells[2]),
+                                Value = cells[4],
+                                Value2 = cells[5],
+                                Value3 = cells[6],
+                                Value4 = cells[7],
+                                TheType = Utils.ParseInt(cells[8], 0)
                             };
                             SelectedSection.TheStat.Insert(actualHeading + i, newItem);
                             continue;
@@ -742,28 +742,28 @@ namespace Asset_Editor
                         {
                             SelectedSection.TheStat.Add(new SaveObject
                             {
-                                Index = Utils.ParseInt(world[0], 0),
-                                PropertyName = this.GetHeaderIndex(world[1]),
-                                PropertyType = this.GetHeaderIndex(world[2]),
-                                Value = world[4],
-                                Value2 = world[5],
-                                Value3 = world[6],
-                                Value4 = world[7],
-                                TheType = Utils.ParseInt(world[8], 0),
+                                Index = Utils.ParseInt(cells[0], 0),
+                                PropertyName = this.GetHeaderIndex(cells[1]),
+                                PropertyType = this.GetHeaderIndex(cells[2]),
+                                Value = cells[4],
+                                Value2 = cells[5],
+                                Value3 = cells[6],
+                                Value4 = cells[7],
+                                TheType = Utils.ParseInt(cells[8], 0),
                             });
                             continue;
                         }
 
                         SelectedSection.TheStat[actualHeading + i] = new SaveObject
                         {
-                            Index = Utils.ParseInt(world[0], 0),
-                            PropertyName = this.GetHeaderIndex(world[1]),
-                            PropertyType = this.GetHeaderIndex(world[2]),
-                            Value = world[4],
-                            Value2 = world[5],
-                            Value3 = world[6],
-                            Value4 = world[7],
-                            TheType = Utils.ParseInt(world[8],0)
+                            Index = Utils.ParseInt(cells[0], 0),
+                            PropertyName = this.GetHeaderIndex(cells[1]),
+                            PropertyType = this.GetHeaderIndex(cells[2]),
+                            Value = cells[4],
+                            Value2 = cells[5],
+                            Value3 = cells[6],
+                            Value4 = cells[7],
+                            TheType = Utils.ParseInt(cells[8],0)
                         };
                     }
                 }
@@ -1014,12 +1014,12 @@ namespace Asset_Editor
         public ICommand ImpSub => new RelayCommand(SubImp);
         private void SubImp()
         {
-            var saveDialog = new OpenFileDialog();
+            var openDialog = new OpenFileDialog();
 
-            saveDialog.ShowDialog();
-            if (saveDialog.FileName != "")
+            openDialog.ShowDialog();
+            if (openDialog.FileName != "")
             {
-                FileExport = File.ReadAllLines(saveDialog.FileName).ToList();
+                FileExport = File.ReadAllLines(openDialog.FileName).ToList();
                 CoreImport = new CoreItem();
                 new ImportSub
                 {
@@ -1130,14 +1130,14 @@ namespace Asset_Editor
         {
             if (string.IsNullOrEmpty(headerName)) return 0;
 
-            var theindex = ReadFile.HeadArray.FirstOrDefault(x => x.String == headerName);
-            if (theindex == null)
+            var header = ReadFile.HeadArray.FirstOrDefault(x => x.String == headerName);
+            if (header == null)
             {
                 ReadFile.HeadArray.Add(new HeaderItem(headerName, 0));
                 return ReadFile.HeadArray.Count - 1;
             }
 
-            return ReadFile.HeadArray.IndexOf(theindex);
+            return ReadFile.HeadArray.IndexOf(header);
         }
 
         public static string GetHeaderString(int headerInt)
@@ -1193,34 +1193,34 @@ namespace Asset_Editor
         public ICommand TreeControl => new RelayCommand<string>(Tree_Control);
         private void Tree_Control(string s)
         {
-            var switchUp = s.Substring(s.IndexOf('_') + 1) == "Exp";
+            var expand = s.Substring(s.IndexOf('_') + 1) == "Exp";
             
             if (s.IndexOf('_') > 0)
             {
                 for (var i = 5; i < SectionList.Count; i++)
                 {
-                    SectionList[i].IsExpanded = switchUp;
-                    Tree_Control_Iter(SectionList[i].Items, switchUp);
+                    SectionList[i].IsExpanded = expand;
+                    Tree_Control_Iter(SectionList[i].Items, expand);
                 }
                 OnPropertyChanged("SectionList");
                 return;
             }
 
-            var thisThing = SelectedSection != null && SectionList.IndexOf(SelectedSection) < 0 &&
-                            (SelectedSection.IsExpanded || switchUp) ? SelectedSection : SectionList[5];
+            var target = SelectedSection != null && SectionList.IndexOf(SelectedSection) < 0 &&
+                         (SelectedSection.IsExpanded || expand) ? SelectedSection : SectionList[5];
 
-            thisThing.IsExpanded = switchUp;
-            Tree_Control_Iter(thisThing.Items, switchUp);
+            target.IsExpanded = expand;
+            Tree_Control_Iter(target.Items, expand);
 
             OnPropertyChanged("SectionList");
         }
 
-        private void Tree_Control_Iter(ObservableCollection<Item> TreeItems, bool switchUp)
+        private void Tree_Control_Iter(ObservableCollection<Item> TreeItems, bool expand)
         {
             for (var i = 0; i < TreeItems.Count; i++)
             {
-                TreeItems[i].IsExpanded = switchUp;
-                Tree_Control_Iter(TreeItems[i].Items, switchUp);
+                TreeItems[i].IsExpanded = expand;
+                Tree_Control_Iter(TreeItems[i].Items, expand);
             }
         }
 
