@@ -139,10 +139,8 @@ namespace FileParser
                                 TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString(), Value2 = Convert.ToString(reader.ReadInt32()) });
                                 break;
                             case "ObjectProperty":
-                                {
-                                    TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
-                                    break;
-                                }
+                                TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
+                                break;
                             case "SoftObjectProperty":
                                 TheStats.Add(new SaveObject() { Index = count, PropertyName = arrayname, PropertyType = arraytype, Value = Convert.ToString(reader.ReadInt32()), Value2 = Convert.ToString(reader.ReadInt64()) });
                                 break;
@@ -202,10 +200,8 @@ namespace FileParser
                     Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString(), Value2 = Convert.ToString(reader.ReadInt32()) });
                     break;
                 case "ObjectProperty":
-                    {
-                        Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
-                        break;
-                    }
+                    Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = reader.ReadInt32().ToString() });
+                    break;
                 case "SoftObjectProperty":
                     Obj.TheStats.Add(new SaveObject() { Index = z, PropertyName = arrayname, PropertyType = arraytype, Value = Convert.ToString(reader.ReadInt32()), Value2 = Convert.ToString(reader.ReadInt64()) });
                     break;
